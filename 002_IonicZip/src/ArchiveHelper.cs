@@ -214,12 +214,12 @@ namespace Ionic.Zip
                     foreach (var dir in di.GetDirectories())
                     {
                         // Subfolder names become relative by removing the root path with a
-                        // trailing "\" added. For root "C:\in" and subfolder "C:\in\x" the name in
-                        // the archive is "x".
+                        // trailing directory separator added. For root "C:\in" and subfolder "C:\in\x"
+                        // (or "/in" and "/in/x") the name in the archive is "x".
                         string dp = dirToCompress;
-                        if (!dp.EndsWith(WINDOWS_SEPARATOR))
+                        if (!dp.EndsWith(Path.DirectorySeparatorChar))
                         {
-                            dp += WINDOWS_SEPARATOR;
+                            dp += Path.DirectorySeparatorChar;
                         }
                         var d = dir.FullName.Replace(dp, string.Empty);
                         zip.AddDirectory(dir.FullName, d);
@@ -426,13 +426,15 @@ namespace Ionic.Zip
                     {
                         // Matching is by substring anywhere in the entry name, so "docs" also
                         // selects entries under "olddocs/" or "x/docs2/".
-                        if (entry.FileName.Contains(internalPath))
+                        // Folder entries pass; their folders are made for the files under them.
+                        if (entry.FileName.Contains(internalPath) && !entry.IsDirectory)
                         {
                             // Every occurrence of internalPath is removed from the entry name, not
                             // only a leading one. For internalPath "docs" and entry "docs/a.txt"
-                            // the result is "\a.txt", which is trimmed below to "a.txt".
-                            var tryFileName = entry.FileName.Replace(internalPath, string.Empty).Replace(INTERNAL_SEPARATOR, WINDOWS_SEPARATOR);
-                            if (tryFileName.StartsWith(WINDOWS_SEPARATOR))
+                            // the result is "\a.txt" ("/a.txt" off Windows), which is trimmed
+                            // below to "a.txt".
+                            var tryFileName = entry.FileName.Replace(internalPath, string.Empty).Replace(INTERNAL_SEPARATOR, Path.DirectorySeparatorChar.ToString());
+                            if (tryFileName.StartsWith(Path.DirectorySeparatorChar))
                             {
                                 tryFileName = tryFileName.Substring(1);
                             }
