@@ -27,7 +27,8 @@ namespace Ionic.Zip
         private readonly byte[] _extra = new byte[0];
 
         /// <summary>
-        /// A new entry, deflated at the archive's CompressionLevel.
+        /// A new entry, deflated at the archive's CompressionLevel, and encrypted with WinZip
+        /// AES-256 where the archive's Encryption asks for it and a password is set.
         /// </summary>
         internal ZipEntry(ZipFile zip, string fileName, byte[] content, DateTime modified, DateTime created)
         {
@@ -53,6 +54,14 @@ namespace Ionic.Zip
                 }
                 _source = deflated.ToArray();
                 _method = 8;
+                if (zip.Encryption == EncryptionAlgorithm.WinZipAes256 && !string.IsNullOrEmpty(zip.Password))
+                {
+                    _source = WinZipAes.Encrypt(_source, zip.Password);
+                    _method = 99;
+                    _flags = 1;
+                    _crc = 0;
+                    _extra = WinZipAes.ExtraField;
+                }
             }
             _compressedSize = _source.Length;
         }
@@ -157,21 +166,33 @@ namespace Ionic.Zip
         }
 
         /// <summary>
-        /// Writes the entry's content to stream, after checking its CRC-32.
+        /// Writes the entry's content to stream, after checking its CRC-32 (AE-2 entries have none:
+        /// their HMAC is checked). The password opens WinZip AES entries; plain ones ignore it.
         /// </summary>
         public void ExtractWithPassword(Stream stream, string password)
         {
             var data = new MemoryStream(_source, _dataOffset, checked((int)_compressedSize));
             var content = new MemoryStream();
-            if ((_flags & 1) != 0)
+            ushort method = _method;
+            if (_method == 99)
+            {
+                int x = 0;
+                while (U16(_extra, x) != 0x9901)
+                {
+                    x += 4 + U16(_extra, x + 2);
+                }
+                data = new MemoryStream(WinZipAes.Decrypt(data.ToArray(), password, _extra[x + 8]));
+                method = U16(_extra, x + 9);
+            }
+            else if ((_flags & 1) != 0)
             {
                 throw new NotSupportedException(string.Format("{0}: unsupported encryption", _fileName));
             }
-            if (_method == 0)
+            if (method == 0)
             {
                 data.CopyTo(content);
             }
-            else if (_method == 8)
+            else if (method == 8)
             {
                 using (var inflater = new System.IO.Compression.DeflateStream(data, System.IO.Compression.CompressionMode.Decompress))
                 {
@@ -180,9 +201,9 @@ namespace Ionic.Zip
             }
             else
             {
-                throw new NotSupportedException(string.Format("{0}: unsupported compression method {1}", _fileName, _method));
+                throw new NotSupportedException(string.Format("{0}: unsupported compression method {1}", _fileName, method));
             }
-            if (Crc32.HashToUInt32(content.GetBuffer().AsSpan(0, (int)content.Length)) != _crc)
+            if ((_method != 99 || _crc != 0) && Crc32.HashToUInt32(content.GetBuffer().AsSpan(0, (int)content.Length)) != _crc)
             {
                 throw new InvalidDataException(string.Format("{0}: CRC-32 mismatch", _fileName));
             }
@@ -226,7 +247,7 @@ namespace Ionic.Zip
 
         private void WriteCommon(BinaryWriter w, ushort flags, bool zip64, byte[] name, byte[] extra)
         {
-            w.Write((ushort)(zip64 ? 45 : 20));
+            w.Write((ushort)(_method == 99 ? 51 : zip64 ? 45 : 20));
             w.Write(flags);
             w.Write(_method);
             w.Write(ToDosTime(LastModified));
