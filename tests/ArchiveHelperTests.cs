@@ -62,6 +62,8 @@ public class ArchiveHelperTests
             Assert.Equal("a comment", zip["x/y/renamed.txt"].Comment);
         }
         Assert.Equal("top", Text("x/y/renamed.txt"));
+        ArchiveHelper.AppendFile(_zip, "/top.txt", Path.Combine(_dir, "in", "top.txt"));
+        Assert.Equal(new[] { "docs/", "docs/a.xml", "docs/sub/", "docs/sub/empty.bin", "docs/sub/zażółć.txt", "top.txt", "x/y/renamed.txt" }, Names());
     }
 
     [Fact]
@@ -102,6 +104,9 @@ public class ArchiveHelperTests
         Assert.Equal("polish", File.ReadAllText(Path.Combine(target, "sub", "zażółć.txt")));
         Assert.Equal("<a/>", File.ReadAllText(Path.Combine(target, "a.xml")));
         Assert.False(File.Exists(Path.Combine(target, "top.txt")));
+        string none = Path.Combine(_dir, "none");
+        ArchiveHelper.ExtractArchive(_zip, none, "sub");
+        Assert.Empty(Directory.GetFileSystemEntries(none));
     }
 
     [Fact]
@@ -153,6 +158,8 @@ public class ArchiveHelperTests
     [Fact]
     public void RemoveDirectoryTakesOutAFolderAndAllInIt()
     {
+        ArchiveHelper.RemoveDirectory(_zip, "sub");
+        Assert.Equal(6, Names().Length);
         ArchiveHelper.RemoveDirectory(_zip, "docs/sub");
         Assert.Equal(new[] { "docs/", "docs/a.xml", "top.txt" }, Names());
         using (var zip = new ZipFile(_zip))

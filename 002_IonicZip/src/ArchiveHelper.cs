@@ -57,7 +57,8 @@ namespace Ionic.Zip
                 throw new ArgumentNullException("internalPath");
             }
 
-            internalPath = internalPath.Replace(ArchiveHelper.WINDOWS_SEPARATOR, ArchiveHelper.INTERNAL_SEPARATOR);
+            // Leading separators are dropped, so "/a.txt" names the entry "a.txt" at the root.
+            internalPath = internalPath.Replace(ArchiveHelper.WINDOWS_SEPARATOR, ArchiveHelper.INTERNAL_SEPARATOR).TrimStart(ArchiveHelper.INTERNAL_SEPARATOR[0]);
 
             if (string.IsNullOrEmpty(sourceFileName))
             {
@@ -192,13 +193,9 @@ namespace Ionic.Zip
             {
                 if (System.IO.File.Exists(zipFilePath))
                 {
-                    // Delete errors are swallowed; if the old file is still there, the check below
-                    // skips creating the archive, and nothing reports it.
-                    try
-                    {
-                        System.IO.File.Delete(zipFilePath);
-                    }
-                    catch { }
+                    // A delete error is thrown, so a locked or read-only old archive is not
+                    // silently kept in place of the new one.
+                    System.IO.File.Delete(zipFilePath);
                 }
             }
 
@@ -424,16 +421,15 @@ namespace Ionic.Zip
                 {
                     foreach (var entry in zip)
                     {
-                        // Matching is by substring anywhere in the entry name, so "docs" also
-                        // selects entries under "olddocs/" or "x/docs2/".
+                        // Only entries under the folder internalPath are selected, so "docs" does
+                        // not select entries under "olddocs/" or "x/docs/".
                         // Folder entries pass; their folders are made for the files under them.
-                        if (entry.FileName.Contains(internalPath) && !entry.IsDirectory)
+                        if (entry.FileName.StartsWith(internalPath.TrimEnd(INTERNAL_SEPARATOR[0]) + INTERNAL_SEPARATOR) && !entry.IsDirectory)
                         {
-                            // Every occurrence of internalPath is removed from the entry name, not
-                            // only a leading one. For internalPath "docs" and entry "docs/a.txt"
-                            // the result is "\a.txt" ("/a.txt" off Windows), which is trimmed
-                            // below to "a.txt".
-                            var tryFileName = entry.FileName.Replace(internalPath, string.Empty).Replace(INTERNAL_SEPARATOR, Path.DirectorySeparatorChar.ToString());
+                            // The leading internalPath is cut from the entry name. For internalPath
+                            // "docs" and entry "docs/a.txt" the result is "\a.txt" ("/a.txt" off
+                            // Windows), which is trimmed below to "a.txt".
+                            var tryFileName = entry.FileName.Substring(internalPath.Length).Replace(INTERNAL_SEPARATOR, Path.DirectorySeparatorChar.ToString());
                             if (tryFileName.StartsWith(Path.DirectorySeparatorChar))
                             {
                                 tryFileName = tryFileName.Substring(1);
@@ -821,12 +817,12 @@ namespace Ionic.Zip
                 internalPath += ArchiveHelper.INTERNAL_SEPARATOR;
             }
 
-            // Files are removed before folder entries. Matching is by substring, so "a/" also
-            // matches entries under "xa/" or "b/a/".
-            var files = from xe in zip where xe.FileName.Contains(internalPath) && !xe.IsDirectory select xe;
+            // Files are removed before folder entries. Matching is by prefix, so "a/" does not
+            // match entries under "xa/" or "b/a/".
+            var files = from xe in zip where xe.FileName.StartsWith(internalPath) && !xe.IsDirectory select xe;
             removeEntries(zip, files, false);
 
-            var dirs = from xe in zip where xe.FileName.Contains(internalPath) && xe.IsDirectory select xe;
+            var dirs = from xe in zip where xe.FileName.StartsWith(internalPath) && xe.IsDirectory select xe;
             removeEntries(zip, dirs, false);
         }
 
@@ -853,12 +849,12 @@ namespace Ionic.Zip
 
             using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(zipFilePath))
             {
-                var files = from xe in zip where xe.FileName.Contains(internalPath) && !xe.IsDirectory select xe;
+                var files = from xe in zip where xe.FileName.StartsWith(internalPath) && !xe.IsDirectory select xe;
                 // With save true, each of the two removal passes saves the archive on its own when
                 // it removed anything.
                 removeEntries(zip, files, true);
 
-                var dirs = from xe in zip where xe.FileName.Contains(internalPath) && xe.IsDirectory select xe;
+                var dirs = from xe in zip where xe.FileName.StartsWith(internalPath) && xe.IsDirectory select xe;
                 removeEntries(zip, dirs, true);
             }
         }
