@@ -155,11 +155,6 @@ namespace Ionic.Zip
         /// </summary>
         public Encoding ActualEncoding { get; private set; }
 
-        public Encoding ProvisionalAlternateEncoding
-        {
-            get { return _zip._encoding; }
-        }
-
         public void Extract(Stream stream)
         {
             ExtractWithPassword(stream, null);

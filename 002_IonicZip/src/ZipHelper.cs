@@ -29,9 +29,7 @@ namespace Ionic.Zip
 			// otherwise it is used as given.
 			using (StreamReader sr = new StreamReader(s, encoding, true))
 			{
-				var s1 = sr.ReadToEnd();
-				var e = sr.CurrentEncoding;
-				return s1;
+				return sr.ReadToEnd();
 			}
 		}
 
@@ -50,10 +48,6 @@ namespace Ionic.Zip
 					using (var ms = new MemoryStream())
 					{
 						e.ExtractWithPassword(ms, password);
-						if (e.ActualEncoding == null)
-						{
-							var ee = e.ProvisionalAlternateEncoding;
-						}
 						// Code page 1252 is the fallback when no byte-order mark is found.
 						var s = ReadWithEncodingDetection(ms, Encoding.GetEncoding(1252));
 						yield return new ExtractedFile(e.FileName, s);
@@ -72,7 +66,7 @@ namespace Ionic.Zip
 				// Existing entries are cleared first, so the saved archive holds only the newly
 				// added files.
 				var entries = zip.Entries.ToArray();
-				zip.RemoveEntries(entries.ToArray());
+				zip.RemoveEntries(entries);
 
 				if (!string.IsNullOrEmpty(password))
 				{
@@ -92,7 +86,7 @@ namespace Ionic.Zip
 			using (var zip = new ZipFile(targetFile))
 			{
 				var entries = zip.Entries.ToArray();
-				zip.RemoveEntries(entries.ToArray());
+				zip.RemoveEntries(entries);
 				zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
 				if (!string.IsNullOrEmpty(password))
 				{
