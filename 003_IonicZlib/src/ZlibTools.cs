@@ -9,18 +9,15 @@ namespace Ionic.Zlib
         {
             try
             {
-                using (MemoryStream inputStream = new MemoryStream())
+                using (MemoryStream outStream = new MemoryStream())
                 {
-                    using (MemoryStream outStream = new MemoryStream())
+                    using (ZlibStream compressor = new ZlibStream(outStream, CompressionMode.Compress, CompressionLevel.Default))
                     {
-                        using (ZlibStream compressor = new ZlibStream(outStream, CompressionMode.Compress, CompressionLevel.Default))
-                        {
-                            compressor.Write(data, 0, data.Length);
-                        }
-                        // ToArray still works after the stream is closed, so the closed outStream
-                        // can be read here.
-                        return outStream.ToArray();
+                        compressor.Write(data, 0, data.Length);
                     }
+                    // ToArray still works after the stream is closed, so the closed outStream
+                    // can be read here.
+                    return outStream.ToArray();
                 }
             }
             catch (Exception ex)
@@ -37,18 +34,15 @@ namespace Ionic.Zlib
         {
             try
             {
-                using (MemoryStream inputStream = new MemoryStream())
+                using (MemoryStream outStream = new MemoryStream())
                 {
-                    using (MemoryStream outStream = new MemoryStream())
+                    // In Decompress mode, writing compressed bytes into this stream sends the
+                    // inflated bytes out to outStream.
+                    using (ZlibStream decompressor = new ZlibStream(outStream, CompressionMode.Decompress, CompressionLevel.Default))
                     {
-                        // In Decompress mode, writing compressed bytes into this stream sends the
-                        // inflated bytes out to outStream.
-                        using (ZlibStream compressor = new ZlibStream(outStream, CompressionMode.Decompress, CompressionLevel.Default))
-                        {
-                            compressor.Write(data, 0, data.Length);
-                        }
-                        return outStream.ToArray();
+                        decompressor.Write(data, 0, data.Length);
                     }
+                    return outStream.ToArray();
                 }
             }
             catch (Exception ex)
