@@ -1,5 +1,5 @@
 // Stand-in for a game's native IL2CPP runtime (the host program), which is not rebuilt here. It
-// holds the native classes that 001_Cpp2IlInjected's wrappers name, and keeps objects and strings
+// holds the native classes that Cpp2IlInjected's wrappers name, and keeps objects and strings
 // in unmanaged memory: a header (class pointer, monitor), then pointer-sized field slots; a string
 // holds its length and UTF-16 chars after the header. Classes, fields and methods are handles.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the Il2CppInterop runtime library and the generated Il2CppSystem classes, which no
-// registry serves. It has only the members that 001_Cpp2IlInjected calls, and hands the native
+// registry serves. It has only the members that Cpp2IlInjected calls, and hands the native
 // work to the stand-in host in Il2CppHost.cs.
 using System;
 using Il2CppInterop.Runtime.InteropTypes;
